@@ -18,6 +18,7 @@ enum {
 	TransmitIncomplete = 17, ReceiveBufferEmpty = 18
 };
 enum { RX_FRAMES = 32, ACK_ERROR = 0xD9 };
+#define TICKS_PER_SECOND 1000000000u /* time stamps count nanoseconds */
 
 typedef struct {
 	uint8_t mode, rtr, dlen, data[8];
@@ -48,13 +49,13 @@ static uint16_t check(uint8_t board_no, uint8_t port)
 	return board.active ? NoError : ActiveBoardError;
 }
 
-uint64_t CAN_GetSystemFreq(void) { return 1000000000u; }
+uint64_t CAN_GetSystemFreq(void) { return TICKS_PER_SECOND; }
 
 static uint64_t now(void)
 {
 	struct timespec ts;
 	clock_gettime(CLOCK_MONOTONIC, &ts);
-	return (uint64_t)ts.tv_sec * 1000000000u + (uint64_t)ts.tv_nsec;
+	return (uint64_t)ts.tv_sec * TICKS_PER_SECOND + (uint64_t)ts.tv_nsec;
 }
 
 uint16_t CAN_GetDllVersion(void) { return 0x0100; }
