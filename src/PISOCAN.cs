@@ -114,7 +114,7 @@ namespace PISOCAN_x64
 		#endregion
         
 		#region Import System call
-		#region Appendix B: Sham Code Functions
+		#region Appendix B: DLL Functions
 		
 		#region Auxiliary Functions
 		#region 1. Getting the version of PISO-CAN200 DLL
